@@ -38,7 +38,7 @@ namespace exnMdbHost
             get 
             {
                 // The connection is built from dsSpec.Filename at first use only. When the file
-                // changes later, PrepareMdbDatabase resets it through SetConnectionString.
+                // changes later, PrepareMdbDatabase and SelectProject reset it through SetConnectionString.
                 if (m_Datastore == null)
                     m_Datastore = Datastores.CreateDatastore(OleDbDatastore.PrepareConnectionString(dsSpec.Filename, dsSpec.ProjectsDBPassword), ConnectionType.OleDb);
                 return m_Datastore;
@@ -201,12 +201,16 @@ namespace exnMdbHost
             // User interaction to get the project file name
             else
             {
-                OpenFileDialog dlgOpen = new OpenFileDialog();
-                dlgOpen.Filter = string.Format("MDB {0} (*.MDB)|*.MDB|{1} (*.*)|*.*", ilStandardLIB.RsrcMngr.rsrcGetMessage("Files"), ilStandardLIB.RsrcMngr.rsrcGetMessage("AllFiles"));
-                if (dlgOpen.ShowDialog() != DialogResult.OK) return Guid.Empty;
+                using (OpenFileDialog dlgOpen = new OpenFileDialog())
+                {
+                    dlgOpen.Filter = string.Format("MDB {0} (*.MDB)|*.MDB|{1} (*.*)|*.*", ilStandardLIB.RsrcMngr.rsrcGetMessage("Files"), ilStandardLIB.RsrcMngr.rsrcGetMessage("AllFiles"));
+                    if (dlgOpen.ShowDialog() != DialogResult.OK) return Guid.Empty;
 
-                dsSpec.Filename = dlgOpen.FileName;
+                    dsSpec.Filename = dlgOpen.FileName;
+                }
             }
+            // Point the datastore at the chosen file
+            Datastore.SetConnectionString(OleDbDatastore.PrepareConnectionString(dsSpec.Filename, dsSpec.ProjectsDBPassword));
 
             // Check if database update is needed. Do the update if needed and initialize service
             InitProject(operationId, Guid.Empty);

@@ -71,6 +71,12 @@ public class ProjectTests : ServiceTest
 
         Assert.Equal(projGID, host.SelectProject(Guid.NewGuid(), file));
         Assert.Equal(projGID.ToString(), host.ProjGID);
+
+        // A second file selected on the same service is the one read.
+        Guid second = Guid.NewGuid();
+        string secondFile = Path.Combine(Folder, "second.mdb");
+        Assert.True(new exnMdbProjectsHostServices(new DatastoreSpec()).SetupNewProject(second, secondFile, "P-2", "T", null));
+        Assert.Equal(second, host.SelectProject(Guid.NewGuid(), secondFile));
     }
 
     [Fact]
