@@ -312,10 +312,9 @@ namespace exnMdbHost
         public override DataTable LoadDrawing(Guid drawingGID, string fieldsToGet)
         {
             string fieldsSpecId = ilLIB.ReadToken("FieldsSpecId", fieldsToGet, ";");
-            // Compares fieldsSpecId with "" and then with true, so it holds whenever the token is
-            // not empty. The token must be an integer, or Convert throws. Unknown ids keep the
-            // caller's field list.
-            if (fieldsSpecId != ""==true)
+            // The token must be an integer, or Convert throws. Unknown ids keep the caller's field
+            // list.
+            if (fieldsSpecId != "")
                 switch (Convert.ToInt32(fieldsSpecId))
                 {
                     case (int)DrawingFieldsSpec.ExcelAddinToolbox:
