@@ -260,8 +260,7 @@ namespace exnMdbHost
         {
             try
             {
-                // The round trip through ToString only produces an equal Guid value.
-                SetProjGID(new Guid(projGID.ToString()));
+                SetProjGID(projGID);
                  
                 // Create and configure dsSpec
                 dsSpec.Filename = fname;            
