@@ -133,13 +133,11 @@ namespace exnMdbHost
                 UpdateWBSMeasurementQnts(wps, null, "WPGID");
 
                 // Merge wps and Msrmnts
-                var t = wps.AsEnumerable().Select(wp => wp);
-                var t1 = Msrmnts.AsEnumerable().Select(msrmnt => msrmnt);
-                var tt = t.Concat(t1);
+                var rows = wps.AsEnumerable().Concat(Msrmnts.AsEnumerable());
                 // CopyToDataTable throws on an empty sequence. The empty wps table is used instead
                 // to keep the schema.
-                if (tt.Count() > 0)
-                    wpsDT = tt.CopyToDataTable();
+                if (rows.Count() > 0)
+                    wpsDT = rows.CopyToDataTable();
                 else
                     wpsDT = wps;
             }
